@@ -244,7 +244,12 @@ namespace IndexedFolders
                     }
                 }
             }
-            catch (System.Exception) { } // ignore any errors...
+            catch (System.Exception ex)
+            {
+                // A failed search service call or save is shown, so the user doesn't believe the
+                // folder was added.
+                MessageBox.Show(ex.Message, Application.Current.MainWindow.Title, MessageBoxButton.OK, MessageBoxImage.Error);
+            }
             finally
             {
                 // Clean up
