@@ -214,8 +214,7 @@ namespace IndexedFolders
 
                     if (!string.IsNullOrEmpty(dir))
                     {
-                        DriveInfo[] drives = DriveInfo.GetDrives();
-                        foreach (DriveInfo drive in drives)
+                        foreach (DriveInfo drive in DriveInfo.GetDrives())
                         {
                             // Roots compare in the form "C:\". A share path like
                             // "\\server\share\x" matches no drive, so it is refused.
@@ -235,8 +234,7 @@ namespace IndexedFolders
                     else
                     {
                         // False means the folder is already in the crawl scope.
-                        bool ret = this._core.AddPath(dir);
-                        if (!ret)
+                        if (!this._core.AddPath(dir))
                         {
                             MessageBox.Show(ALE.Resources.UIStrings.txtDuplicateFolderIndex,
                                 Application.Current.MainWindow.Title, MessageBoxButton.OK, MessageBoxImage.Asterisk);
